@@ -46,9 +46,9 @@ public class BlockScript : MonoBehaviour
     }
 
     void Update() {
-        // Reapplies the type whenever the sprite differs from the light sprite, which also resyncs
-        // sprite and value after BlockType is assigned directly.
-        if (spriteRenderer.sprite != Blocks[BlockType])
+        // Reapplies the type whenever the sprite differs from the current mode's sprite, which
+        // follows a dark mode toggle and resyncs sprite and value after BlockType is assigned directly.
+        if (spriteRenderer.sprite != (DarkModeController.DarkMode ? DarkBlocks[BlockType] : Blocks[BlockType]))
             SetBlockType(BlockType);
         if (!IsCombining && !boxCollider.enabled)
             SetBoxCollider(true);
