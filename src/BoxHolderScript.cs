@@ -107,7 +107,7 @@ public class BoxHolderScript : MonoBehaviour
 
     /// <summary>
     /// Only widens the limits, never narrows them. centerX comes from the center block's x: x =
-    /// 1.25 gives (int)1.0 * 2 = 2 columns.
+    /// 0.75 gives (int)(0.5 * 2) = 1 column.
     /// </summary>
     public void UpdateLimits()
     {
@@ -137,7 +137,7 @@ public class BoxHolderScript : MonoBehaviour
             }
         }
         // update limits in unity units
-        centerX = centerBox != null ? (int)(centerBox.transform.position.x - 0.25f) * 2 : 0;
+        centerX = centerBox != null ? (int)((centerBox.transform.position.x - 0.25f) * 2) : 0;
         Indicator.SetIndicatorWidth(centerX + leftLimit, centerX + rightLimit);
     }
 
