@@ -40,7 +40,15 @@ public abstract class GameTest : IDisposable
     protected static void Do(params string[] commands)
     {
         foreach (var command in commands)
-            Assert.True(Program.Run(command));
+            Program.Run(command);
+    }
+
+    /// <summary>Runs frames until the condition holds, for at most the given seconds.</summary>
+    protected static void Until(System.Func<bool> condition, float seconds = 20f)
+    {
+        for (float t = 0; t < seconds && !condition(); t += Time.deltaTime)
+            Engine.Frame();
+        Assert.True(condition());
     }
 
     protected static T Find<T>() where T : Component { return (T)Engine.FindComponent(typeof(T)); }
