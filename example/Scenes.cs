@@ -93,7 +93,7 @@ public static class Scenes
 
         var rowBomb = PowerUp<RowBombScript>("RowBomb", game, input, shop);
         rowBomb.CancelButton = UI<Image>("CancelButton", null).GetComponent<RectTransform>();
-        rowBomb.CancelButton.position = new Vector3(980, 100);
+        rowBomb.CancelButton.position = Camera.main.WorldToScreenPoint(new Vector3(2f, 6f));
         rowBomb.CancelButton.sizeDelta = new Vector2(160, 160);
         PowerUp<TwoBombScript>("TwoBomb", game, input, shop);
 
