@@ -15,13 +15,20 @@ public static class Program
 {
     public static void Main()
     {
-        Scenes.Register();
-        SceneManager.LoadScene(0);
+        Start();
         string line;
         while ((line = Console.ReadLine()) != null)
             if (!Run(line))
                 return;
         Engine.Quit();
+    }
+
+    /// <summary>The app's start: scene 0 and its first frame.</summary>
+    public static void Start()
+    {
+        Scenes.Register();
+        SceneManager.LoadScene(0);
+        Engine.Frame();
     }
 
     /// <summary>Runs one command; false once the app has quit.</summary>

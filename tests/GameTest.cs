@@ -33,8 +33,7 @@ public abstract class GameTest : IDisposable
         PowerUpManager.instance = null;
         PowerUp.PowerUpActive = false;
         UnityEngine.Random.InitState(1);
-        Scenes.Register();
-        Engine.LoadScene(0);
+        Program.Start();
     }
 
     protected static void Do(params string[] commands)
