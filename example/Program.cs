@@ -111,8 +111,9 @@ public static class Program
             for (int y = board.BoardHeight; y >= 0; y--)
                 text.AppendLine(y.ToString().PadLeft(2) + " |" + string.Concat(Enumerable.Range(0, board.BoardWidth + 1)
                     .Select(x => board.GetBlock(x, y) ? ((int)board.GetBlock(x, y).BlockValue).ToString().PadLeft(5) : "    .")));
+            // Every block not in a cell and not exploding: falling, paused or merging.
             text.AppendLine("falling: " + string.Join(", ", Engine.Objects.Select(g => g.GetComponent<BlockScript>())
-                .Where(b => b != null && (b.IsFalling || b.IsCombining)).Select(b => (int)b.BlockValue + " at " + b.transform.position)));
+                .Where(b => b != null && b.gameObject.layer != 9 && !board.ContainsBlock(b)).Select(b => (int)b.BlockValue + " at " + b.transform.position)));
         }
         foreach (var g in Engine.Objects.Where(g => !g.name.StartsWith("Block") && g.name != "Fragment" && g.name != "BoxCheck"))
         {
