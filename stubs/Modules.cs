@@ -177,7 +177,7 @@ namespace UnityEngine
         public static void Save() { File.WriteAllLines(file ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"), Values.Select(p => p.Key + "=" + p.Value)); }
     }
 
-    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, LinuxPlayer, IPhonePlayer, Android }
+    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, LinuxPlayer, IPhonePlayer }
 
     public static class Application
     {

@@ -177,7 +177,7 @@ public class JobTests : GameTest
         GameOver(36);
         Do("click InputManager.ShareGameResults");
         Assert.Contains("Share sheet: \"Just scored 36 points", Log.ToString());
-        Assert.Contains("store/apps/details?id=com.garverel.tetris\" with " + Path.Combine(DataPath, "GameResult.png"), Log.ToString());
+        Assert.Contains("\" with " + Path.Combine(DataPath, "GameResult.png"), Log.ToString());
     }
 
     [Fact]
