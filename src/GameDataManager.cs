@@ -288,6 +288,7 @@ public static class GameDataManager
         {
             if (block == null)
                 continue;
+            // CreateBlock puts the new block on the falling list.
             var script = board.CreateBlock(block.Location);
             script.StartFalling();
             script.SetBlockType(block.BlockType);
@@ -302,8 +303,6 @@ public static class GameDataManager
                     boxHolder.centerBox = script;
                 }
             }
-            // Every restored falling block is added to the falling list, holder blocks included.
-            board.FallingBlocks.Add(script);
         }
         boxHolder.UpdateLimits();
         IsLoading = false;

@@ -32,6 +32,7 @@ public abstract class GameTest : IDisposable
         typeof(DarkModeController).GetField("_DarkMode", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         PowerUpManager.instance = null;
         PowerUp.PowerUpActive = false;
+        GameDataManager.IsSaving = false;
         UnityEngine.Random.InitState(1);
         Program.Start();
     }

@@ -98,6 +98,23 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void ARestoredLooseBlockIsListedOnceSoAPauseDuringItsMergeSaves()
+    {
+        Do("scene 1", "wait 0.1");
+        Settle(0, 0, 1);
+        Drop(-2.25f, -2f, 1);
+        Do("app quit");
+        Restart();
+        Do("scene 1", "wait 1");
+        var piece = Holder.centerBox;
+        Do("app pause", "app resume", "wait 3");
+        Assert.False(GameDataManager.IsSaving);
+        Assert.Equal(new[] { 8, 0 }, new[] { Cell(0, 0), Cell(0, 1) });
+        Assert.True(File.Exists(Path.Combine(DataPath, "SavedGame.dat")));
+        Until(() => Holder.centerBox != null && Holder.centerBox != piece, 15);
+    }
+
+    [Fact]
     public void TheRowBombIgnoresTapsOffTheBoardAndCancelGivesItBack()
     {
         Do("scene 1", "wait 0.1");
