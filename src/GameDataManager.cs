@@ -92,7 +92,7 @@ public static class GameDataManager
         data.FallingBlocks = new FallingBlock[GameManager.Instance.Board.FallingBlocks.Count + 10];
         int current = 0;
         // Every block in the box holder grid is saved; only those also in its falling list keep
-        // their box coordinates.
+        // their box coordinates. A landed one is in the board part too, and is restored from there.
         for (int i = 0; i < blockHolder.BoxesLength; ++i)
         {
             for(int j = 0; j < blockHolder.BoxesLength; ++j)
@@ -288,10 +288,19 @@ public static class GameDataManager
         {
             if (block == null)
                 continue;
-            // CreateBlock puts the new block on the falling list.
-            var script = board.CreateBlock(block.Location);
-            script.StartFalling();
-            script.SetBlockType(block.BlockType);
+            // A landed holder block is the settled block at its place; it is not made twice.
+            BlockScript script = null;
+            if (block.IsInBoxHolder)
+                foreach (var settled in board.Board)
+                    if (settled != null && block.Location.Equals((Vector2)settled.transform.position))
+                        script = settled;
+            if (script == null)
+            {
+                // CreateBlock puts the new block on the falling list.
+                script = board.CreateBlock(block.Location);
+                script.StartFalling();
+                script.SetBlockType(block.BlockType);
+            }
             if (block.IsInBoxHolder)
             {
                 // Any restored holder block puts the game back into the dropping state.

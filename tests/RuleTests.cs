@@ -115,6 +115,27 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void APieceWhoseCentreHasLandedComesBackWithEachBlockOnce()
+    {
+        UnityEngine.Random.InitState(3);
+        Do("scene 1", "wait 0.1");
+        Settle(5, 0, 3);
+        Until(() => !Holder.centerBox.IsFalling);
+        int blocks = Engine.Objects.Count(g => g.GetComponent<BlockScript>());
+        Do("app quit");
+        Restart();
+        Do("scene 1", "wait 0.02");
+        Assert.Equal(blocks, Engine.Objects.Count(g => g.GetComponent<BlockScript>()));
+        Assert.Equal(Board.GetBlock(5, 1), Holder.centerBox);
+        var before = Offsets();
+        Do("click InputManager.RotateLeft");
+        Assert.Equal(before, Offsets());
+        Do("swipe left");
+        Until(() => Holder.centerBox != null && Holder.centerBox.IsFalling);
+        Assert.DoesNotContain("Exception", Log.ToString());
+    }
+
+    [Fact]
     public void TheRowBombIgnoresTapsOffTheBoardAndCancelGivesItBack()
     {
         Do("scene 1", "wait 0.1");
