@@ -15,7 +15,8 @@ public class BoxHolderScript : MonoBehaviour
     [HideInInspector]
     public List<BlockScript> fallingBlocks;
     //the boxes that are currently active to be dropped
-    BlockScript[,] blockImage; //this one is just used for restarting falling pieces
+    [HideInInspector]
+    public BlockScript[,] blockImage; //this one is just used for restarting falling pieces
     [HideInInspector]
     public BlockScript[,] blocks;
     [HideInInspector]

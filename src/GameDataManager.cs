@@ -281,9 +281,10 @@ public static class GameDataManager
         // Integer half: a box length of 3 makes (1, 1) the center box.
         var center = game.BoxLength / 2;
         boxHolder.BoxesLength = game.BoxLength;
-        // The holder grid is replaced, so the saved box length must cover every stored boxX and
+        // The holder grids are replaced, so the saved box length must cover every stored boxX and
         // boxY.
         boxHolder.blocks = new BlockScript[game.BoxLength, game.BoxLength];
+        boxHolder.blockImage = new BlockScript[game.BoxLength, game.BoxLength];
         foreach(FallingBlock block in game.FallingBlocks)
         {
             if (block == null)
@@ -307,6 +308,7 @@ public static class GameDataManager
                 GameManager.Instance.dropping = true;
                 boxHolder.fallingBlocks.Add(script);
                 boxHolder.blocks[block.boxX, block.boxY] = script;
+                boxHolder.blockImage[block.boxX, block.boxY] = script;
                 if(block.boxX == center && block.boxY == center)
                 {
                     boxHolder.centerBox = script;

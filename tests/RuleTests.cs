@@ -136,6 +136,24 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void AnUndoAfterARestoreRestartsTheRestoredPiece()
+    {
+        Do("scene 1", "wait 0.1");
+        for (int y = 0; y < 14; y++)
+            Settle(0, y, 1 + y % 2);
+        for (int i = 0; i < 5; i++)
+            Do("swipe left");
+        Do("app quit");
+        Restart();
+        Do("scene 1");
+        Until(() => GameManager.IsGameOver, 5);
+        Do("click RetryGameScript.CheckRetry", "click RetryGameScript.AttemptRetry");
+        Assert.Equal("RemoveGameOver", Find<RetryGameScript>().GetComponent<Animator>().state);
+        Assert.Equal(new[] { 4, 0, 0, 0 }, new[] { Cell(0, 10), Cell(0, 11), Cell(0, 13), Cell(0, 14) });
+        Assert.Equal(4.25f, Holder.centerBox.transform.position.y);
+    }
+
+    [Fact]
     public void TheRowBombIgnoresTapsOffTheBoardAndCancelGivesItBack()
     {
         Do("scene 1", "wait 0.1");
