@@ -234,7 +234,9 @@ public class GameManager : MonoBehaviour
 		{
             gameBoard.SetBlock(block, boardX, boardY);
 		}
-		bool combo = block.CheckCombination();
+		// While a saved game is restored there is no board yet; Start checks the restored blocks
+		// once it is set.
+		bool combo = gameBoard != null && block.CheckCombination();
 		// A block landing at game row 8 or higher ends the game unless it merged away.
 		if (y >= 8 && !IsGameOver && !combo)
 		{

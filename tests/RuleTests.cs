@@ -154,6 +154,23 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void ASavedBlockRestingOnAnEqualOneIsRestoredAndMerges()
+    {
+        Do("scene 1", "wait 0.1");
+        Settle(3, 0, 1).CombinationDelay = 1;
+        Settle(3, 1, 1);
+        ScoreManager.SetScore(20);
+        Do("app quit");
+        Restart();
+        Do("scene 1", "wait 0.02");
+        Assert.Equal(20, ScoreManager.Score);
+        Assert.Equal(0.25f, Holder.centerBox.transform.position.x);
+        Do("wait 1");
+        Assert.Equal(new[] { 8, 0 }, new[] { Cell(3, 0), Cell(3, 1) });
+        Assert.Equal(28, ScoreManager.Score);
+    }
+
+    [Fact]
     public void TheRowBombIgnoresTapsOffTheBoardAndCancelGivesItBack()
     {
         Do("scene 1", "wait 0.1");
