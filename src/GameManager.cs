@@ -55,9 +55,9 @@ public class GameManager : MonoBehaviour
 	private void Start()
 	{
 		Instance = this;
-		// Statics outlive scene reloads, so they are reset here or a paused or game-over state
-		// would carry into the next game.
-		IsPaused = IsLearning = IsGameOver = false;
+		// Statics outlive scene reloads, so they are reset here or a paused, game-over or armed
+		// power-up state would carry into the next game.
+		IsPaused = IsLearning = IsGameOver = PowerUp.PowerUpActive = false;
 		ShouldDrop = true;
 		dropTimer = MinDropDelay;
 		try

@@ -171,6 +171,14 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void ARowBombArmedWhenTheGameIsLeftDoesNotStopThePowerUpsOfTheNext()
+    {
+        Do("scene 1", "wait 0.1", "click RowBombScript.ClickPowerUp", "click InputManager.PauseGame", "click InputManager.PlayAgain");
+        Do("wait 0.1", "click TwoBombScript.ClickPowerUp", "click RowBombScript.ClickPowerUp");
+        Assert.Equal(new[] { 1, 2 }, new[] { PowerUpManager.instance.RowBombs, PowerUpManager.instance.TwoBombs });
+    }
+
+    [Fact]
     public void TheRowBombIgnoresTapsOffTheBoardAndCancelGivesItBack()
     {
         Do("scene 1", "wait 0.1");
