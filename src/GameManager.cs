@@ -211,6 +211,7 @@ public class GameManager : MonoBehaviour
 		IsPaused = false;
 		CancelParticleInvoke();
         blockHolder.RestartFall();
+        blockHolder.SetIndicators();
         // Undo clears the three top rows, highest first, and releases what sits above each cleared
         // cell.
         RemoveRow(13);

@@ -105,7 +105,7 @@ public class JobTests : GameTest
     [Fact]
     public void UndoClearsTheTopRowsOnceAGame()
     {
-        Do("scene 1", "wait 0.1");
+        Do("scene 1", "wait 0.1", "swipe left");
         GameOver(0);
         Do("click RetryGameScript.CheckRetry");
         var panel = GameObject.Find("UndoPanel").transform;
@@ -116,6 +116,7 @@ public class JobTests : GameTest
         Assert.Equal(0, panel.localScale.x);
         Assert.Equal(new[] { 4, 0, 0, 0 }, new[] { Cell(0, 10), Cell(0, 12), Cell(0, 13), Cell(0, 14) });
         Assert.Equal(4.25f, PieceY);
+        Assert.Equal(0.25f, GameObject.Find("FallingIndicator(Clone)").transform.position.x, 3);
         Do("wait 1");
         Assert.True(PieceY < 4f);
         GameOver(0);
