@@ -48,7 +48,7 @@ public class GameBoard
     /// </summary>
     public void ForceCombinations()
     {
-        foreach(var block in fallingBlocks)
+        foreach(var block in fallingBlocks.ToArray())
         {
             if (block.IsCombining && block.BottomBlock != null)
             {

@@ -115,6 +115,20 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void APauseDuringAChainOfMergesSaves()
+    {
+        Do("scene 1", "wait 0.1");
+        var bottom = Settle(6, 0, 0);
+        var middle = Settle(6, 1, 1);
+        Settle(6, 2, 1);
+        bottom.SetBlockType(1);
+        Assert.True(middle.CheckCombination());
+        Do("app pause");
+        Assert.False(GameDataManager.IsSaving);
+        Assert.True(File.Exists(Path.Combine(DataPath, "SavedGame.dat")));
+    }
+
+    [Fact]
     public void APieceWhoseCentreHasLandedComesBackWithEachBlockOnce()
     {
         UnityEngine.Random.InitState(3);
