@@ -22,6 +22,6 @@ public class AudioManager : MonoBehaviour {
 	}
 
 	void Update() {
-		source.mute = MusicEnabled;
+		source.mute = !MusicEnabled;
 	}
 }

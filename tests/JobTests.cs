@@ -263,13 +263,13 @@ public class JobTests : GameTest
     public void MusicToggleMutesAndLasts()
     {
         Do("wait 0.1");
-        Assert.False(Find<AudioSource>().mute);
-        Do("click AudioManager.ToggleMusic", "wait 0.1");
         Assert.True(Find<AudioSource>().mute);
+        Do("click AudioManager.ToggleMusic", "wait 0.1");
+        Assert.False(Find<AudioSource>().mute);
         Do("app quit");
         Restart();
         Do("wait 0.1");
-        Assert.True(Find<AudioSource>().mute);
+        Assert.False(Find<AudioSource>().mute);
     }
 
     [Fact]
