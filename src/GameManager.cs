@@ -265,25 +265,16 @@ public class GameManager : MonoBehaviour
 		//Remove placed blocks
 		for (int y = 0; y <= gameBoard.BoardHeight; y++)
 		{
-			int changeX = -1;
 			for (int x = 0; x <= gameBoard.BoardWidth; x++)
 			{
 				BlockScript block = gameBoard.GetBlock(x, y);
 				if (block != null && block.BlockType == blockType)
 				{
-					if (changeX == -1)
-					{
-						changeX = x;
-					}
 					block.ExplodeBlock();
 					gameBoard.SetBlock(null, x, y);
+					// Blocks above each cleared cell are released column by column.
+					ReleaseBlocksAbovePosition(x, y, false);
 				}
-			}
-			if (changeX != -1)
-			{
-				// Only the first cleared column in each row releases the blocks above it; other
-				// cleared columns in that row are not released here.
-				ReleaseBlocksAbovePosition(changeX, y, false);
 			}
 		}
 		//Destroy blocks that are currently falling and did not get added to the board yet

@@ -204,8 +204,12 @@ public class JobTests : GameTest
         Do("scene 1", "wait 0.1");
         Settle(2, 0, 0);
         Settle(7, 0, 1);
+        Settle(8, 0, 0);
+        Settle(8, 1, 2);
         var loose = Drop(-0.75f, 2f, 0);
-        Do("click TwoBombScript.ClickPowerUp", "wait 0.6");
+        Do("click TwoBombScript.ClickPowerUp");
+        Assert.Equal(0, Cell(8, 1));
+        Do("wait 0.6");
         Assert.Equal(new[] { 0, 4 }, new[] { Cell(2, 0), Cell(7, 0) });
         Assert.False(loose);
         Assert.True(Holder.centerBox);
