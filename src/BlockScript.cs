@@ -99,10 +99,12 @@ public class BlockScript : MonoBehaviour
     }
 
     public BlockScript getBlockBelow() {
-        // The layer is 0 during the cast and always 8 afterwards, whatever it was before the call.
+        // The layer is 0 during the cast and back to what it was afterwards, so a falling block stays
+        // off the solid layer.
+        int layer = gameObject.layer;
         gameObject.layer = 0;
         RaycastHit2D below = Physics2D.Linecast(transform.position, BoxCheck.position, LayerMask.GetMask("Solid"));
-        gameObject.layer = 8;
+        gameObject.layer = layer;
         if (below.collider != null) {
             return below.collider.GetComponent<BlockScript>();
         }

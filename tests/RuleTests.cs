@@ -185,6 +185,20 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void AMergedBlockWhoseSupportIsBombedFallsWithoutStopping()
+    {
+        Do("scene 1", "wait 0.1");
+        Settle(8, 0, 1);
+        Settle(8, 1, 0);
+        Settle(8, 2, 2);
+        var upper = Settle(8, 3, 2);
+        Do("click TwoBombScript.ClickPowerUp");
+        var heights = new System.Collections.Generic.List<float>();
+        Until(() => { heights.Add(upper.transform.position.y); return Cell(8, 1) == 16; }, 2);
+        Assert.Equal(heights.OrderByDescending(h => h), heights);
+    }
+
+    [Fact]
     public void ARowBombArmedWhenTheGameIsLeftDoesNotStopThePowerUpsOfTheNext()
     {
         Do("scene 1", "wait 0.1", "click RowBombScript.ClickPowerUp", "click InputManager.PauseGame", "click InputManager.PlayAgain");
