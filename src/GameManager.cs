@@ -354,6 +354,7 @@ public class GameManager : MonoBehaviour
     }
 
     private void CancelParticleInvoke() {
+        CancelInvoke("ShowHighScoreParticles");
         if (IsInvoking("RepeatParticles")) {
             CancelInvoke("RepeatParticles");
         }
