@@ -326,9 +326,9 @@ public class GameManager : MonoBehaviour
     {
         particles = HighScoreText.GetComponentsInChildren<UIParticleSystem>();
         int highScore = PlayerPrefs.GetInt("high_score");
-        // Shifts particles outward by about 8 units per digit: 512 gives ceil(2.71)+1 = 4 digits,
-        // offset 32.
-        int digits = (int)Math.Ceiling(Math.Log10((double)highScore)) + 1;
+        // Shifts particles outward by about 8 units per digit: 512 gives floor(2.71)+1 = 3 digits,
+        // offset 24.
+        int digits = (int)Math.Floor(Math.Log10((double)highScore)) + 1;
         int offset = digits * 8;
         foreach (UIParticleSystem particle in particles)
         {
