@@ -40,9 +40,8 @@ public class BlockScript : MonoBehaviour
         rb = GetComponent<Rigidbody2D>();
         boxCollider = GetComponent<BoxCollider2D> ();
         explodable = GetComponent<Explodable> ();
-        // Generate random block blockType when spawned
-        int limit = Random.Range (0, 3);
-        SetBlockType (limit);
+        // Generate a random block type when spawned
+        SetBlockType (Random.Range (0, 3));
     }
 
     void Update() {

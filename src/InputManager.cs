@@ -38,8 +38,7 @@ public class InputManager : MonoBehaviour {
 		if (GameManager.IsLearning) {
 			return;
 		}
-		string link = null;
-		link = "https://play.google.com/store/apps/details?id=com.garverel.tetris";
+		string link = "https://play.google.com/store/apps/details?id=com.garverel.tetris";
         NativeShare.Share("Just scored "+ScoreManager.Score+" points at Falling 512! See if you can beat me! " + link, Application.persistentDataPath + "/GameResult.png");
 	}
 

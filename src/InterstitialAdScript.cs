@@ -21,8 +21,7 @@ public class InterstitialAdScript : MonoBehaviour {
 
     private void RequestInterstitial()
     {
-        string adUnitId = string.Empty;
-        adUnitId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
+        string adUnitId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
         // The previous ad is destroyed before a new one replaces it.
         if (interstitial != null)
         {
