@@ -16,7 +16,7 @@ public class AudioManager : MonoBehaviour {
 		// earlier in the session is kept.
 		if (PlayerPrefs.HasKey ("music.enabled")) {
 			if (!MusicEnabled) {
-				MusicEnabled = PlayerPrefs.GetInt ("music.enabled") == 1 ? true : false;
+				MusicEnabled = PlayerPrefs.GetInt ("music.enabled") == 1;
 			}
 		}
 	}

@@ -135,7 +135,6 @@ public class BlockScript : MonoBehaviour
             int newY = Mathf.CeilToInt(position.y * 2f);
             GameManager.Instance.InsertSolidBlock(this, newX, newY);
         }
-        return;
     }
 
     public void StopFalling() {
@@ -235,7 +234,6 @@ public class BlockScript : MonoBehaviour
         }
 
         CheckCombination ();
-        return;
     }
 
     public void ExplodeBlock() {

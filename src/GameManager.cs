@@ -328,7 +328,7 @@ public class GameManager : MonoBehaviour
         int highScore = PlayerPrefs.GetInt("high_score");
         // Shifts particles outward by about 8 units per digit: 512 gives floor(2.71)+1 = 3 digits,
         // offset 24.
-        int digits = (int)Math.Floor(Math.Log10((double)highScore)) + 1;
+        int digits = (int)Math.Floor(Math.Log10(highScore)) + 1;
         int offset = digits * 8;
         foreach (UIParticleSystem particle in particles)
         {
