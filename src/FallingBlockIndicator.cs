@@ -25,8 +25,8 @@ public class FallingBlockIndicator : MonoBehaviour
         ShiftTransform(Indicator, xOffset);
     }
 
-    void ShiftTransform(GameObject obj, float xOffsetInUnits)
+    void ShiftTransform(GameObject obj, float xOffsetInCells)
     {
-        obj.transform.position = obj.transform.position + new Vector3(xOffsetInUnits * 0.5f, 0);
+        obj.transform.position = obj.transform.position + new Vector3(xOffsetInCells * 0.5f, 0);
     }
 }

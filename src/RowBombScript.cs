@@ -45,8 +45,8 @@ public class RowBombScript : PowerUp {
 		}
 	}
 
-	private bool ClickedCancelButton(Vector2 screenPos) { 
-		return RectTransformUtility.RectangleContainsScreenPoint(CancelButton, Camera.main.WorldToScreenPoint(screenPos));
+	private bool ClickedCancelButton(Vector2 worldPos) { 
+		return RectTransformUtility.RectangleContainsScreenPoint(CancelButton, Camera.main.WorldToScreenPoint(worldPos));
 	}
 
 	public void Cancel() { 
